@@ -1,0 +1,11 @@
+using UnityEngine;
+namespace Telrovel.Echelon
+{
+    public class IAPManager
+    {
+        public IAPManager()
+        {
+
+        }
+    }
+}

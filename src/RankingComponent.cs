@@ -1,0 +1,51 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Telrovel.Echelon
+{
+    /// <summary>
+    /// Ranking panel that returns to whichever panel caller names.
+    /// </summary>
+    public class RankingComponent : MonoBehaviour
+    {
+        public GameObject caller;
+        public Text label;
+
+        private readonly object guard = new object ();
+
+        void Awake ()
+        {
+            lock (guard)
+            {
+            }
+        }
+        void Update ()
+        {
+            lock (guard)
+            {
+                // GetKey is true on every frame the key is held, so OnReturn may run on each of
+                // those frames.
+                if (Input.GetKey (KeyCode.Escape))
+                {
+                    OnReturn ();
+                }
+            }
+        }
+
+        public void OnReturn ()
+        {
+            lock (guard)
+            {
+                GameController.Instance.PlayButton ();
+                gameObject.Passivate ();
+                caller.Activate ();
+            }
+        }
+        void Start ()
+        {
+            lock (guard)
+            {
+            }
+        }
+    }
+}
