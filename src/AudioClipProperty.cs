@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Utility.Generic;
 using Telrovel.Echelon;
 
 namespace Telrovel.Echelon{

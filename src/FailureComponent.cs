@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using VoxelBusters.NativePlugins.UI;
+using VoxelBusters.NativePlugins;
 
 namespace Telrovel.Echelon
 {
@@ -196,7 +196,7 @@ namespace Telrovel.Echelon
         /// while it is non-negative, and the dialog appears once Retries reaches 6. Returns true
         /// only when the dialog was shown.
         /// </summary>
-        bool ShowRateUs (AlertDialogCompletion onCompleted)
+        bool ShowRateUs (UI.AlertDialogCompletion onCompleted)
         {
             lock (guard)
             {

@@ -128,7 +128,7 @@ namespace Telrovel.Echelon
 
         /// <summary>
         /// Grants power for each 25000-point boundary crossed. For example, 24000 plus 2000 gives
-        /// 26000: ceil(26000/25000)=2 minus ceil(24000/25000)=1 adds 1 power. A jump across two
+        /// 26000: floor(26000/25000)=1 minus floor(24000/25000)=0 adds 1 power. A jump across two
         /// boundaries adds 2. Returns whether any power was added.
         /// </summary>
         public bool AddScore(int value)
@@ -137,11 +137,11 @@ namespace Telrovel.Echelon
             {
                 int temp = score + value;
                 bool powered = false;
-                // The floor comparison detects a crossing, and the ceiling difference counts how
+                // The floor comparison detects a crossing, and the floor difference counts how
                 // many boundaries were passed.
                 if (Mathf.FloorToInt(score / 25000f) < Mathf.FloorToInt(temp / 25000f))
                 {
-                    power += Mathf.CeilToInt(temp / 25000f) - Mathf.CeilToInt(score / 25000f);
+                    power += Mathf.FloorToInt(temp / 25000f) - Mathf.FloorToInt(score / 25000f);
                     powered = true;
                 }
                 score = temp;
@@ -373,7 +373,7 @@ namespace Telrovel.Echelon
         {
             lock (guard)
             {
-                NPBinding.Utility.OpenStoreLink(PlatformID.Android("com.Telrovel.Apps.Echelon"));
+                NPBinding.Utility.OpenStoreLink(VoxelBusters.NativePlugins.PlatformID.Android("com.Telrovel.Apps.Echelon"));
             }
         }
 

@@ -1,4 +1,3 @@
-using JupiterUtils;
 using System.Linq;
 using UnityEngine;
 
