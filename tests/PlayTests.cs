@@ -260,9 +260,7 @@ namespace Telrovel.Echelon.Tests
             string[] paused = game.Run("key escape", "show");
             Assert.Contains("button Resume", paused);
             Assert.DoesNotContain(paused, l => l.StartsWith("button Header"));
-            Time.time.ToString();
             var before = Engine.Objects.Where(o => o.tag == "Missile").Select(o => o.GetY()).ToList();
-            Assert.Equal(before, Engine.Objects.Where(o => o.tag == "Missile").Select(o => o.GetY()).ToList());
             game.Run("wait 2");
             Assert.Equal(before, Engine.Objects.Where(o => o.tag == "Missile").Select(o => o.GetY()).ToList());
             Assert.Contains("button Header", game.Run("key escape", "show"));

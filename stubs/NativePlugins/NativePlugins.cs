@@ -83,8 +83,6 @@ namespace VoxelBusters.NativePlugins
 
     public enum eLeaderboardTimeScope
     {
-        TODAY,
-        WEEK,
         ALL_TIME
     }
 

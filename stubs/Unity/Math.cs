@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public static Vector2 zero { get { return new Vector2(0, 0); } }
 
-        public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
-
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
@@ -25,15 +23,20 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
 
+        private static float Length(Vector2 v)
+        {
+            return (float)Math.Sqrt(v.x * v.x + v.y * v.y);
+        }
+
         public static float Distance(Vector2 a, Vector2 b)
         {
-            return (a - b).magnitude;
+            return Length(a - b);
         }
 
         /// <summary>The unsigned angle in degrees between two directions.</summary>
         public static float Angle(Vector2 from, Vector2 to)
         {
-            float lengths = from.magnitude * to.magnitude;
+            float lengths = Length(from) * Length(to);
             if (lengths < 1e-15f)
                 return 0;
             float cos = Math.Clamp((from.x * to.x + from.y * to.y) / lengths, -1f, 1f);
