@@ -45,13 +45,12 @@ namespace Telrovel.Echelon.Example
             string rest = words.Length > 1 ? words[1].Trim() : "";
             string[] numbers = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             float seconds, x, y;
-            if (words[0] == "wait" && numbers.Length == 1 && float.TryParse(numbers[0], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds))
+            if (words[0] == "wait" && numbers.Length == 1 && Number(numbers[0], out seconds))
             {
                 for (int frame = Mathf.RoundToInt(seconds * 60); frame > 0; frame--)
                     Engine.Step();
             }
-            else if (words[0] == "tap" && numbers.Length == 2 && float.TryParse(numbers[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
-                && float.TryParse(numbers[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+            else if (words[0] == "tap" && numbers.Length == 2 && Number(numbers[0], out x) && Number(numbers[1], out y))
                 Engine.Step(tap: new Vector3(x, y));
             else if (words[0] == "key" && rest == "escape")
                 Engine.Step(escape: true);
@@ -64,6 +63,11 @@ namespace Telrovel.Echelon.Example
             else
                 Print("unknown command: " + line.Trim());
             return true;
+        }
+
+        private static bool Number(string text, out float value)
+        {
+            return float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
 
         private void Click(string name)
