@@ -88,7 +88,7 @@ namespace Telrovel.Echelon
             {
                 lock (guard)
                 {
-                    return multiplier * targets.Count * 25;
+                    return multiplier * (targets.Count - 1) * 25;
                 }
             }
         }

@@ -138,6 +138,7 @@ namespace Telrovel.Echelon.Tests
             Assert.True(caught.IsTweening);
             Assert.Equal(0, caught.Points);
             DroneShape drone = DroneShape.Create(field, new Vector2(1560, 1200), new Vector2(0, 1200), 1, 100, 2);
+            drone.Run();
             drone.OnTrigger(third);
             Assert.Equal(4, drone.Multiplier);
             Assert.Equal(200, drone.Points);
