@@ -137,9 +137,9 @@ namespace Telrovel.Echelon.Example
             scene.defenderShape = defender;
 
             scene.intro = Node("Intro", root).AddComponent<IntroComponent>();
-            Label("Wave", scene.intro.gameObject);
-            Label("Points", scene.intro.gameObject);
-            scene.intro.targets = Enumerable.Range(1, 3).Select(i => Picture("Hint" + i, scene.intro.gameObject)).ToList();
+            GameObject intro = scene.intro.gameObject;
+            scene.intro.targets = new List<GameObject> { Label("Wave", intro, "", false).gameObject, Label("Points", intro, "", false).gameObject };
+            scene.intro.targets.AddRange(Enumerable.Range(1, 3).Select(i => Picture("Hint" + i, intro)));
 
             var succeed = Node("Succeed", root).AddComponent<SucceedComponent>();
             succeed.titel = Node("Title", succeed.gameObject, false);

@@ -20,13 +20,14 @@ namespace Telrovel.Echelon.Tests
             Assert.Contains("text Points: 1x POINTS", intro);
             Assert.Contains("button Header (disabled)", intro);
             Assert.DoesNotContain(intro, l => l.StartsWith("shape Shield") || l.StartsWith("shape Missile"));
-            string[] play = game.Run("wait 3.5", "show");
+            string[] play = game.Run("wait 4.5", "show");
             Assert.Contains("button Header", play);
             Assert.Equal(900, PlayScene.Instance.header.GetY());
             Assert.Contains("shape Shield 540 180", play);
             Assert.Contains("shape Foundation 540 30", play);
             Assert.Contains("shape Defender 540 120", play);
             Assert.Contains("text Tutorial: TAP ABOVE THE SHIELD TO FIRE", play);
+            Assert.DoesNotContain(play, l => l.StartsWith("text Wave") || l.StartsWith("text Points"));
             Assert.NotEmpty(Game.Shapes(play, "Missile"));
             Assert.DoesNotContain(game.Run("wait 2", "show"), l => l.StartsWith("text Tutorial"));
         }
@@ -46,7 +47,7 @@ namespace Telrovel.Echelon.Tests
             if (World.Outside(this))
                 return;
             var game = new Game();
-            string[] fired = game.Run("wait 3", "click Start", "wait 4", "tap 800 1000", "show");
+            string[] fired = game.Run("wait 3", "click Start", "wait 5", "tap 800 1000", "show");
             Assert.Contains("text Rockets: 26", fired);
             Assert.Contains(fired, l => l.StartsWith("shape Defender 540 120 angle -"));
             Assert.Contains(fired, l => l.StartsWith("shape Target 800 1000"));
@@ -241,7 +242,7 @@ namespace Telrovel.Echelon.Tests
             if (World.Outside(this))
                 return;
             var game = new Game();
-            game.Run("wait 3", "click Start", "wait 4");
+            game.Run("wait 3", "click Start", "wait 5");
             string[] spent = game.Run(Enumerable.Repeat("tap 540 1700", 28).ToArray());
             Assert.Equal(27, spent.Count(l => l == "[sound] check"));
             Assert.Equal(1f, PlayScene.Instance.Speed);
