@@ -190,16 +190,23 @@ namespace Telrovel.Echelon.Tests
         {
             if (World.Outside(this))
                 return;
-            NPBinding.GameServices.ReportScoreWithID(GameController.LEADERBOARDID, 5000, null);
             var game = new Game();
-            Assert.Equal(5000, GameController.Instance.Best);
-            GameController.Instance.Best = 7000;
-            GameController.Instance.ReportScore();
-            Assert.EndsWith("[leaderboard] LEADERBOARD_ID_PLACEHOLDER score 7000\n", game.Printed);
-            int printed = game.Printed.Length;
-            GameController.Instance.ReportScore();
-            Assert.Equal(printed, game.Printed.Length);
-            Assert.Equal(7000, GameController.Instance.Best);
+            game.Run("wait 3", "click Start", "wait 0.1");
+            GameController.Instance.Power = 0;
+            GameController.Instance.Score = 700;
+            game.WaitFor("text Result:");
+            Assert.Contains("[leaderboard] LEADERBOARD_ID_PLACEHOLDER score 700\n", game.Printed);
+            File.Delete("PlayerPrefs.txt");
+            World.Enter(this, nameof(ReinstalledGameTakesItsBestFromTheLeaderboard));
+        }
+
+        public void ReinstalledGameTakesItsBestFromTheLeaderboard()
+        {
+            var game = new Game();
+            game.Lose();
+            string[] lost = game.WaitFor("text Best:");
+            Assert.Equal(new[] { "text Result: YOUR SCORE", "text Total: 0", "text Best: BEST 700" }, lost.Where(l => l.StartsWith("text Result") || l.StartsWith("text Total") || l.StartsWith("text Best")));
+            Assert.DoesNotContain(game.Printed.Split('\n'), l => l.StartsWith("[leaderboard] LEADERBOARD_ID_PLACEHOLDER score"));
         }
 
         [Fact]

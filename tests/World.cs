@@ -38,6 +38,13 @@ namespace Telrovel.Echelon.Tests
             if (AssemblyLoadContext.GetLoadContext(typeof(World).Assembly) != AssemblyLoadContext.Default)
                 return false;
             Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("echelon").FullName);
+            Enter(test, method, arguments);
+            return true;
+        }
+
+        /// <summary>Runs the test's method in a new world in the same working folder, as the game's next launch.</summary>
+        public static void Enter(object test, string method, object[] arguments = null)
+        {
             Type type = new Context().LoadFromAssemblyPath(typeof(World).Assembly.Location).GetType(test.GetType().FullName);
             try
             {
@@ -47,7 +54,6 @@ namespace Telrovel.Echelon.Tests
             {
                 ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
-            return true;
         }
     }
 

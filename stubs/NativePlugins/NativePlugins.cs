@@ -1,8 +1,9 @@
 // Stand-in for VoxelBusters Native Plugins (VoxelBusters.NativePlugins), the phone's services: billing that
-// answers unpaid, game services with an in-memory leaderboard and achievements, alert dialogs that the host
-// answers, sharing and the store link. Each call prints one line.
+// answers unpaid, game services with a leaderboard kept in Leaderboard.txt and achievements in memory, alert
+// dialogs that the host answers, sharing and the store link. Each call prints one line.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -123,19 +124,32 @@ namespace VoxelBusters.NativePlugins
 
         public int MaxResults;
 
+        /// <summary>The signed-in player's own entry: what the leaderboard holds for them, 0 while they have reported none.</summary>
         public void LoadPlayerCenteredScores(Action<Score[], Score, string> onCompletion)
         {
             long value;
-            Score local = NPBinding.GameServices.scores.TryGetValue(id, out value) ? new Score { Value = value } : null;
-            onCompletion(local == null ? new Score[0] : new[] { local }, local, null);
+            NPBinding.GameServices.scores.TryGetValue(id, out value);
+            var local = new Score { Value = value };
+            onCompletion(new[] { local }, local, null);
         }
     }
 
-    /// <summary>Sign-in, and the local user's scores and achievement progress, kept in memory.</summary>
+    /// <summary>
+    /// Sign-in; the local user's scores, kept in Leaderboard.txt in the working folder so that they outlive a
+    /// run as a server's do; achievement progress, kept in memory.
+    /// </summary>
     public class GameServices
     {
-        internal readonly Dictionary<string, long> scores = new Dictionary<string, long>();
+        private readonly string file = Path.Combine(Directory.GetCurrentDirectory(), "Leaderboard.txt");
+        internal readonly Dictionary<string, long> scores;
         private readonly Dictionary<string, double> progress = new Dictionary<string, double>();
+
+        public GameServices()
+        {
+            scores = File.Exists(file)
+                ? File.ReadAllLines(file).Select(l => l.Split('\t')).ToDictionary(p => p[0], p => long.Parse(p[1]))
+                : new Dictionary<string, long>();
+        }
 
         public LocalUser LocalUser { get; } = new LocalUser();
 
@@ -147,6 +161,7 @@ namespace VoxelBusters.NativePlugins
         public void ReportScoreWithID(string id, long score, Action<bool, string> onCompletion)
         {
             scores[id] = score;
+            File.WriteAllLines(file, scores.Select(p => p.Key + "\t" + p.Value));
             Engine.Log("[leaderboard] " + id + " score " + score);
             onCompletion?.Invoke(true, null);
         }
