@@ -191,10 +191,7 @@ namespace Telrovel.Echelon.Tests
             if (World.Outside(this))
                 return;
             var game = new Game();
-            game.Run("wait 3", "click Start", "wait 0.1");
-            GameController.Instance.Power = 0;
-            GameController.Instance.Score = 700;
-            game.WaitFor("text Result:");
+            game.Lose(700);
             Assert.Contains("[leaderboard] LEADERBOARD_ID_PLACEHOLDER score 700\n", game.Printed);
             File.Delete("PlayerPrefs.txt");
             World.Enter(this, nameof(ReinstalledGameTakesItsBestFromTheLeaderboard));

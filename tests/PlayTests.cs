@@ -145,9 +145,7 @@ namespace Telrovel.Echelon.Tests
             if (World.Outside(this))
                 return;
             var game = new Game();
-            game.Run("wait 3", "click Start", "wait 0.1");
-            GameController.Instance.Power = 0;
-            GameController.Instance.Score = 700;
+            game.Lose(700);
             string[] panel = game.WaitFor("text Best:");
             Assert.Equal(new[] { "text Result: NEW HIGH SCORE", "text Total: 700", "text Best: WAVE 1" }, panel.Where(l => l.StartsWith("text Result") || l.StartsWith("text Total") || l.StartsWith("text Best")));
             Assert.Equal("700", Game.Saved("ECHELON.1").Decrypt(Game.Key));

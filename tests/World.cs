@@ -95,11 +95,12 @@ namespace Telrovel.Echelon.Tests
             throw new Xunit.Sdk.XunitException("never shown: " + text);
         }
 
-        /// <summary>From the menu, a new run with no power left: the first missile reaches the foundation.</summary>
-        public string[] Lose()
+        /// <summary>From the menu, a new run with no power left and this score: the first missile reaches the foundation.</summary>
+        public string[] Lose(int score = 0)
         {
             Run("wait 3", "click Start", "wait 0.1");
             GameController.Instance.Power = 0;
+            GameController.Instance.Score = score;
             return WaitFor("text Result:");
         }
 
