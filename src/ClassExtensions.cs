@@ -89,11 +89,11 @@ namespace Telrovel.Echelon{
 
         public static void SetX(this GameObject instance,float value)
         {
-            instance.transform.localPosition = new Vector2(value,instance.transform.localPosition.y);
+            instance.transform.localPosition = new Vector3(value,instance.transform.localPosition.y,instance.transform.localPosition.z);
         }
         public static void SetY(this GameObject instance,float value)
         {
-            instance.transform.localPosition = new Vector2(instance.transform.localPosition.x,value);
+            instance.transform.localPosition = new Vector3(instance.transform.localPosition.x,value,instance.transform.localPosition.z);
         }
 
         public static void SetZ(this GameObject instance,float value)

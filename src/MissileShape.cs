@@ -194,12 +194,14 @@ namespace Telrovel.Echelon
 			this.GO.SetPosition (this.start + this.vector / this.distance * this.range);
 			// Spins at twice its speed per second, in the direction picked in Run.
 			this.GO.SetAngle (this.GO.GetAngle () + Time.deltaTime * this.speed * this.rotation * 2.0f * PlayScene.Instance.Speed);
-			// Reaching end unhit hides both shapes and destroys the object with no blast.
+			// Reaching end unhit hides both shapes, drops the missile from the scene and destroys
+			// the object with no blast.
 			if (this.range >= this.distance) {
                 this.tweening = false;
                 this.shape1.Passivate ();
 				this.shape2.Passivate ();
 				this.updateDelegate = NoUpdate;
+				PlayScene.Instance.RemoveMissile (this);
 				Destroy (this.GO);
             }
         }

@@ -414,9 +414,9 @@ namespace Telrovel.Echelon
                         Vector2 point = GetTouchPoint(Input.mousePosition);
                         if (point.y > downRange && point.y < topRange)
                         {
-                            // The angle between straight up and the tap is signed so that taps to
-                            // the right rotate the defender negatively.
-                            defenderAngle = Vector2.Angle(start, point) * (point.x > 0 ? -1 : 1);
+                            // The angle between straight up and the tap, seen from the pivot, is
+                            // signed so that taps to the right rotate the defender negatively.
+                            defenderAngle = Vector2.Angle(Vector2.up, point - start) * (point.x > 0 ? -1 : 1);
                             defenderShape.SetAngle(defenderAngle);
                             float distance = Vector2.Distance(start, point);
                             // The rocket starts 40 units from the tap along the line from the

@@ -23,9 +23,9 @@ namespace Telrovel.Echelon
         {
             lock (guard)
             {
-                // GetKey is true on every frame the key is held, so OnReturn may run on each of
-                // those frames.
-                if (Input.GetKey (KeyCode.Escape))
+                // GetKeyDown is true only on the frame the key is pressed, so holding it returns
+                // once.
+                if (Input.GetKeyDown (KeyCode.Escape))
                 {
                     OnReturn ();
                 }

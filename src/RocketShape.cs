@@ -116,9 +116,9 @@ namespace Telrovel.Echelon
 			lock (guard) {
 				this.GO.SetPosition(this.start);
                 this.vector = this.end - this.start;
-                // Vector2.Angle is unsigned and measures between start and end as vectors from the
-                // origin. The sign is negative when the rocket flies to the right.
-                float angle = Vector2.Angle (this.start, this.end) * (this.start.x < this.end.x ? -1.0f : 1.0f);
+                // Vector2.Angle is unsigned and measures the flight direction from straight up. The
+                // sign is negative when the rocket flies to the right.
+                float angle = Vector2.Angle (Vector2.up, this.vector) * (this.start.x < this.end.x ? -1.0f : 1.0f);
                 // A blinking marker shows the aim point until the rocket arrives, then it is
                 // destroyed.
                 this.target = Instantiate(Resources.Load<TargetShape>("Prefabs/Target")).GO;

@@ -34,11 +34,6 @@ namespace UnityEngine
             return key == KeyCode.Escape && escape;
         }
 
-        public static bool GetKey(KeyCode key)
-        {
-            return GetKeyDown(key);
-        }
-
         public static bool GetMouseButtonDown(int button)
         {
             return button == 0 && click;
