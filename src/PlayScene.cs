@@ -364,7 +364,6 @@ namespace Telrovel.Echelon
                 // The shield is shown only while some power remains.
                 if (GameController.Instance.Power != 0)
                 {
-                    var colorDefinition = GameController.Instance.GetColor(shieldShape.shape1.GetComponent<SpriteComponent>().color);
                     shieldShape.GO.Activate();
                 }
                 foundationShape.GO.Activate();
@@ -464,7 +463,7 @@ namespace Telrovel.Echelon
         /// </summary>
         private Vector2 GetTouchPoint(Vector2 input)
         {
-            Vector2 point = (Vector2)GameController.Instance.Camera.ScreenPointToRay(input).origin;
+            Vector2 point = GameController.Instance.Camera.ScreenPointToRay(input).origin;
             point.y += 1920 * 0.5f;
             return point;
         }
