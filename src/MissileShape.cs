@@ -212,32 +212,32 @@ namespace Telrovel.Echelon
 			lock (guard) {
 				// Once bursting, further contacts are ignored, so a missile bursts at most once.
 				if (!this.tweening) {
-					bool test = false;
+					bool hit = false;
 					switch (other.tag) {
 						case "Rocket":
 							RocketShape rocket = other as RocketShape;
 							// Only a rocket whose blast is already active sets this off, starting
 							// a chain at multiplier 1.
-							test = rocket.IsTweening;
-							if (test) {
+							hit = rocket.IsTweening;
+							if (hit) {
 								this.multiplier = 1;
 							}
 							break;
 						case "Missile":
 							MissileShape missile = other as MissileShape;
-							test = missile.IsTweening && !this.IsTweening;
+							hit = missile.IsTweening && !this.IsTweening;
 							// A chain only grows from a missile with points. For example, rocket
 							// hit gives 1 (25 points), the missile it catches gets 2 (50), then 3
 							// (75). A missile with multiplier 0 still sets this one off, but adds
 							// no points.
-							if (test && missile.Points > 0) {
+							if (hit && missile.Points > 0) {
 								this.multiplier = missile.multiplier + 1;
 							}
 							break;
 						case "Drone":
 							DroneShape drone = other as DroneShape;
-							test = drone.IsTweening && !this.IsTweening;
-							if (test) {
+							hit = drone.IsTweening && !this.IsTweening;
+							if (hit) {
 								this.multiplier = drone.Multiplier + 1;
 							}
 							break;
@@ -245,18 +245,18 @@ namespace Telrovel.Echelon
 							ShieldShape shield = other as ShieldShape;
 							// The shield absorbs the hit only while it has power. Otherwise the
 							// missile flies on.
-							test = shield.OnHit();
+							hit = shield.OnHit();
 							break;
 						case "Foundation":
 							FoundationShape foundation = other as FoundationShape;
-							test = foundation.OnHit(this.GO.GetPosition());
+							hit = foundation.OnHit(this.GO.GetPosition());
 							break;
 						default:
 							break;
 					}
 					// Any accepted contact switches from flight to the growing blast. Other
 					// missiles and drones then treat this one as an active blast.
-					if (test) {
+					if (hit) {
 						this.sound.Play();
 						this.tweening = true;
 						this.shape1.Passivate();
