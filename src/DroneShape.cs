@@ -44,16 +44,16 @@ namespace Telrovel.Echelon
             drone.speed = Random.Range(speed, speed * 1.2f);
             drone.delay = delay;
             drone.targets = new List<float>();
-            var weights = new List<float>();
+            var slots = new List<float>();
             for (float i = 380; i <= 1180; i += 80)
             {
-                weights.Add(i);
+                slots.Add(i);
             }
             for (int i = 0; i < missiles; i++)
             {
-                int index = Random.Range(0, weights.Count);
-                drone.targets.Add(weights[index]);
-                weights.RemoveAt(index);
+                int index = Random.Range(0, slots.Count);
+                drone.targets.Add(slots[index]);
+                slots.RemoveAt(index);
             }
             drone.targets.Sort();
             drone.GO.SetParent(parent);
@@ -127,7 +127,7 @@ namespace Telrovel.Echelon
             {
                 // Size grows with the square root of the drop count. For example, 2 drops give a
                 // size of 30.
-                shape1.SetScale(Mathf.Sqrt(targets.Count * 1.0f) * 30 / Mathf.Sqrt(2));
+                shape1.SetScale(Mathf.Sqrt(targets.Count) * 30 / Mathf.Sqrt(2));
                 shape2.SetScale(shape1.GetWidth());
                 // The final target is the full path length. When it is reached, Next fails and the
                 // drone exits.
