@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Telrovel.Echelon.Tests
 {
-    /// <summary>The rules that the jobs rest on: rating, score, themes, bonus, wave layout and chains.</summary>
+    /// <summary>The rules that play rests on: rating, score, themes, bonus, wave layout and chains.</summary>
     public class RuleTests
     {
         [Fact]
